@@ -302,11 +302,11 @@ namespace WeltaVio
             // an invalid one every 10 seconds, so inserting a key is noticed quickly.
             if (bValid)
             {
-                m_DTimer.Interval = (double)D_PRESENT_TIMER_PERIOD;
+                m_DTimer.Interval = D_PRESENT_TIMER_PERIOD;
             }
             else
             {
-                m_DTimer.Interval = (double)D_ABSENT_TIMER_PERIOD;
+                m_DTimer.Interval = D_ABSENT_TIMER_PERIOD;
             }
 
             //Set variables
@@ -357,7 +357,7 @@ namespace WeltaVio
                 // already 10 minutes.
                 if (m_DTimer.Interval != D_PRESENT_TIMER_PERIOD)
                 {
-                    m_DTimer.Interval = (double)D_PRESENT_TIMER_PERIOD;
+                    m_DTimer.Interval = D_PRESENT_TIMER_PERIOD;
                 }
             }
         }
@@ -384,7 +384,7 @@ namespace WeltaVio
             {
                 if (m_DTimer.Interval != D_PRESENT_TIMER_PERIOD)
                 {
-                    m_DTimer.Interval = (double)D_PRESENT_TIMER_PERIOD;
+                    m_DTimer.Interval = D_PRESENT_TIMER_PERIOD;
                 }
             }
 
@@ -910,7 +910,7 @@ namespace WeltaVio
                 m_nAidingEnabled = 0;
 
                 ////set the timer accordingly	
-                m_DTimer = new System.Timers.Timer((double)D_ABSENT_TIMER_PERIOD);
+                m_DTimer = new System.Timers.Timer(D_ABSENT_TIMER_PERIOD);
 
                 ////check
                 if (m_DTimer != null)
