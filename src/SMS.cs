@@ -1766,7 +1766,6 @@ namespace WeltaVio
         /////////////////////////////////////////////////////////////////////////
         private string DetermineFixedDateWhenDongleExpires(ushort DaysFromMillenium)
         {
-            string strDate = string.Empty;
             System.DateTime oDateSince = new System.DateTime(2000, 1, 01, 23, 59, 59, System.DateTimeKind.Utc);
             System.TimeSpan dd = new System.TimeSpan(DaysFromMillenium, 00, 00, 00);
 
