@@ -1720,13 +1720,10 @@ namespace WeltaVio
             ////variables
             string strTimeUntilExpiration = "unknown";
 
-            ///Check the flag that ignition count has not expired
-            ushort usCountDown = ExpiryCountDown;
-
             /////Count numbers need multiplying by:: year = 52560 / week = 1008 / day = 144 / HOUR = 6 
-            int days = (usCountDown) / 144;
-            int hours = (usCountDown - (days * 144)) / 6;
-            int mins = ((usCountDown - (days * 144) - (hours * 6)) * 10);
+            int days = ExpiryCountDown / DayOfTensOfMinutes;
+            int hours = (ExpiryCountDown - (days * DayOfTensOfMinutes)) / HourOfTensOfMinutes;
+            int mins = ((ExpiryCountDown - (days * DayOfTensOfMinutes) - (hours * HourOfTensOfMinutes)) * 10);
 
             ///update the strings
             if (days > 0 || hours > 0 || mins > 0)
