@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    ////each job of SMS, run against the stand-in DDS library that finds no dongle
+    ////each public operation of SMS, run against the stand-in DDS library that finds no dongle
     public class SMSTests
     {
         private const string NotConnected = "[DDS]: Ixmebex dongle not connected. Please contact support@vendor.example";
